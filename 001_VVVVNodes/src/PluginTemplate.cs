@@ -70,7 +70,8 @@ namespace VVVV.Nodes
 
             // free nativ resources if there are any.
             disposed = true;
-            listener.Close();
+            if (listener != null)
+                listener.Close();
             try { thread.Abort(); }
             catch (Exception e) { };
             return;
@@ -181,7 +182,8 @@ namespace VVVV.Nodes
                 }
                 else
                 {
-                    listener.Close();
+                    if (listener != null)
+                        listener.Close();
                     try { thread.Abort(); }
                     catch (Exception e) { };
                     msgStrOut.SetString(0, "sleeping");
@@ -212,7 +214,9 @@ namespace VVVV.Nodes
         void listen()
         {
             while (running) {
-                ObexListenerContext context = listener.GetContext();
+                ObexListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; } // the listener was closed
                 ObexListenerRequest request = context.Request;
                 remoteMac=  request.RemoteEndPoint.ToString();
                 if (remoteMac.Length > 12)
