@@ -20,7 +20,8 @@ namespace VVVV.Nodes
 		private IStringOut msgStrOut;
 
 		private Thread thread;
-		private ObexListener listener;
+		private string srcPath;
+		private string dstMAC;
 		
 		private static IPluginInfo FPluginInfo;
 		private bool FDisposed = false;
@@ -134,8 +135,8 @@ namespace VVVV.Nodes
 						if (BluetoothRadio.PrimaryRadio.Mode == RadioMode.PowerOff)
 							BluetoothRadio.PrimaryRadio.Mode = RadioMode.Discoverable;
 
-						this.listener = new ObexListener(ObexTransport.Bluetooth);
-						this.listener.Start();
+						this.srcFPTHStrInp.GetString(0, out this.srcPath);
+						this.dstMACStrInp.GetString(0, out this.dstMAC);
 
 						this.thread = new Thread(new ThreadStart(this.runThread));
 						this.thread.Start();
@@ -144,8 +145,6 @@ namespace VVVV.Nodes
 
 
 				} else {
-					if (this.listener != null)
-						this.listener.Stop();
 					if (this.thread != null)
 						this.thread.Abort();
 				}
@@ -155,30 +154,19 @@ namespace VVVV.Nodes
 
 
 		private void runThread() {
-			ObexListenerContext context;
-			ObexListenerRequest request;
-			string fileNm;
+			string fileNm = Path.GetFileName(this.srcPath);
 
 			try {
-				while (this.listener.IsListening) {
-					context = this.listener.GetContext();
-					request = context.Request;
+				ObexWebRequest request = new ObexWebRequest(new Uri("obex://" + this.dstMAC + "/" + fileNm));
+				request.ReadFile(this.srcPath);
+				ObexWebResponse response = (ObexWebResponse)request.GetResponse();
+				response.Close();
 
-					fileNm = request.RawUrl.Replace("/", "").Replace("%EF%BF%BD", "");
-
-					string baseDir = Path.GetFullPath(@"c:\");
-					string fullPath = Path.GetFullPath(Path.Combine(baseDir, fileNm));
-					if (fileNm.Length == 0 || !String.Equals(Path.GetDirectoryName(fullPath), baseDir, StringComparison.OrdinalIgnoreCase))
-						continue;
-
-					request.WriteFile(fullPath);
-
-					this.msgStrOut.SetString(0, "File received: "+fileNm);
-				}
-			} catch (Exception) {
-				// Mostly, "listener.GetContext()" can fail.  That's OK.
+				this.msgStrOut.SetString(0, "File sent: "+fileNm);
+			} catch (Exception e) {
+				// No such source file, or no device listening at that address.
+				this.msgStrOut.SetString(0, "Sending failed: "+e.Message);
 			}
-
 		}
 
 		
