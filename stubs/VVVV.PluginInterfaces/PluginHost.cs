@@ -14,7 +14,7 @@ namespace VVVV.PluginInterfaces.V1
 		readonly List<object> slices = new List<object>();
 		internal bool Changed = true;
 
-		internal Pin(string name, object def) { Name = name; Set(def); }
+		internal Pin(string name, object def) { Name = name; this.def = def; Set(def); }
 
 		public bool PinIsChanged { get { return Changed; } }
 
