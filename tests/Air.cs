@@ -28,6 +28,16 @@ public abstract class Air : IDisposable
 		return host;
 	}
 
+	// A Receiver node listening, saving to the folder saveTo.
+	protected static PluginHost Listen(IPlugin node, string saveTo)
+	{
+		PluginHost host = Start(node);
+		Frame(host, node, "Save To", saveTo + "/");
+		Frame(host, node, "Do Listen", 1.0);
+		Assert.Equal("listening", host.Output("Status").ToString());
+		return host;
+	}
+
 	protected static void Frame(PluginHost host, IPlugin node, string pin, object value)
 	{
 		host.Input(pin).Set(value);

@@ -17,15 +17,6 @@ public class ReceiverTests : Air
 		request.GetResponse().Close();
 	}
 
-	PluginHost Listen(PluginTemplate node, string saveTo)
-	{
-		PluginHost host = Start(node);
-		Frame(host, node, "Save To", saveTo + "/");
-		Frame(host, node, "Do Listen", 1.0);
-		Assert.Equal("listening", host.Output("Status").ToString());
-		return host;
-	}
-
 	[Fact]
 	public void Pushed_file_is_saved_and_reported()
 	{

@@ -27,9 +27,7 @@ public class SenderTests : Air
 		using (Receiver::VVVV.Nodes.PluginTemplate receiver = new Receiver::VVVV.Nodes.PluginTemplate())
 		using (PluginTemplate sender = new PluginTemplate())
 		{
-			PluginHost receiverHost = Start(receiver);
-			Frame(receiverHost, receiver, "Save To", saveTo + "/");
-			Frame(receiverHost, receiver, "Do Listen", 1.0);
+			PluginHost receiverHost = Listen(receiver, saveTo);
 
 			PluginHost host = Send(sender, Start(sender), file, "00A0C91E4B2F");
 			Assert.Equal("File sent: song.mp3", host.Output("Shipment Status").ToString());
