@@ -2,6 +2,7 @@ extern alias Receiver;
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using InTheHand.Net;
 using Receiver::VVVV.Nodes;
 using VVVV.PluginInterfaces.V1;
@@ -9,12 +10,14 @@ using Xunit;
 
 public class ReceiverTests : Air
 {
-	// The remote device's push, by the radio's sending end.
+	// The remote device's push, by the radio's sending end; it fails when nobody takes it in five seconds.
 	static void Push(string address, string name, string file)
 	{
 		ObexWebRequest request = new ObexWebRequest(new Uri("obex://" + address + "/" + name));
 		request.ReadFile(file);
-		request.GetResponse().Close();
+		Task<ObexWebResponse> push = Task.Run(() => request.GetResponse());
+		Assert.True(push.Wait(5000));
+		push.Result.Close();
 	}
 
 	[Fact]
@@ -39,14 +42,17 @@ public class ReceiverTests : Air
 	}
 
 	[Fact]
-	public void Nameless_push_saves_nothing_and_Do_Listen_0_sleeps()
+	public void Nameless_push_or_no_such_folder_saves_nothing_and_Do_Listen_0_sleeps()
 	{
 		string saveTo = Directory.CreateDirectory(Path.Combine(air, "in")).FullName, file = Path.Combine(air, "a.txt");
 		File.WriteAllText(file, "a");
 		using (PluginTemplate node = new PluginTemplate())
 		{
 			PluginHost host = Listen(node, saveTo);
+			Frame(host, node, "Save To", Path.Combine(air, "missing") + "/");
+			Push("00A0C91E4B2F", "a.txt", file);
 			Push("00A0C91E4B2F", "", file);
+			Frame(host, node, "Save To", saveTo + "/");
 			Push("00A0C91E4B2F", "a.txt", file);
 			Until(() => host.Output("Status").ToString() == "receiving", host, node);
 			Assert.Equal(new[] { Path.Combine(saveTo, "a.txt") }, Directory.GetFiles(saveTo));

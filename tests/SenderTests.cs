@@ -2,6 +2,9 @@ extern alias Receiver;
 extern alias Sender;
 using System;
 using System.IO;
+using System.Threading;
+using InTheHand.Net;
+using InTheHand.Net.Sockets;
 using Sender::VVVV.Nodes;
 using VVVV.PluginInterfaces.V1;
 using Xunit;
@@ -56,6 +59,17 @@ public class SenderTests : Air
 			Send(node, host, file, "0019E3AB12CD");
 			Assert.StartsWith("Sending failed: ", host.Output("Shipment Status").ToString());
 			Assert.Contains("0019E3AB12CD", host.Output("Shipment Status").ToString());
+
+			// A node deleted while the receiver has not yet taken the file stops sending.
+			ObexListener deaf = new ObexListener(ObexTransport.Bluetooth);
+			deaf.Start();
+			Frame(host, node, "Receiver MAC Address", "00A0C91E4B2F");
+			Frame(host, node, "Do Send", 0.0);
+			Frame(host, node, "Do Send", 1.0);
+			Thread.Sleep(200);
+			node.Dispose();
+			Until(() => host.Output("Shipment Status").ToString().StartsWith("Sending failed: Thread"), host, node);
+			deaf.Stop();
 		}
 	}
 }

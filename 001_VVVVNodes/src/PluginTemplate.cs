@@ -229,7 +229,8 @@ namespace VVVV.Nodes
                     continue;
                 }
                 filename = path + name;
-                request.WriteFile(filename);
+                try { request.WriteFile(filename); }
+                catch (Exception) { continue; } // no such folder as Save To, or the file can't be written there
                 received = true;
                 msg = true;               
             }			

@@ -183,6 +183,7 @@ namespace VVVV.Nodes
 					// Discovery runs synchronously, so this Evaluate call waits until the inquiry
 					// finishes.
 					BluetoothDeviceInfo[] devices = c.DiscoverDevices();
+					c.Close();
 					// create some info containers
 					string[] ids = new string[devices.Length];
 		            string[] names = new string[devices.Length];

@@ -43,6 +43,8 @@ namespace VVVV.Nodes
 			{
 				if (disposing)
 				{
+					if (this.thread != null)
+						this.thread.Abort();
 				}
 				
 				FHost.Log(TLogType.Debug, "Bluetooth pluging is being deleted");
