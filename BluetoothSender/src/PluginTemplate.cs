@@ -78,11 +78,11 @@ namespace VVVV.Nodes
 					FPluginInfo.Warnings = "";
 					
 					//leave below as is
-					System.Diagnostics.StackTrace myT = new System.Diagnostics.StackTrace(true);
-					System.Diagnostics.StackFrame sf = myT.GetFrame(0);
-					System.Reflection.MethodBase m = sf.GetMethod();
-					FPluginInfo.Namespace = m.DeclaringType.Namespace;
-					FPluginInfo.Class = m.DeclaringType.Name;
+					System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(true);
+					System.Diagnostics.StackFrame sf = st.GetFrame(0);
+					System.Reflection.MethodBase method = sf.GetMethod();
+					FPluginInfo.Namespace = method.DeclaringType.Namespace;
+					FPluginInfo.Class = method.DeclaringType.Name;
 				}
 				return FPluginInfo;
 			}
