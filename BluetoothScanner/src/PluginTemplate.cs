@@ -175,15 +175,15 @@ namespace VVVV.Nodes
 				// Only slice 0 is read, however many slices are connected.
 				scanValInp.GetValue(0,out scanVal);
 				// borrows code from 32feet.net sample in Windoews.Forms
-				BluetoothClient c = new BluetoothClient();
+				BluetoothClient client = new BluetoothClient();
 				// Exact comparison, so only a value of exactly 1 starts a scan; any other value
 				// takes the close branch.
 				if (scanVal == 1)
 				{
 					// Discovery runs synchronously, so this Evaluate call waits until the inquiry
 					// finishes.
-					BluetoothDeviceInfo[] devices = c.DiscoverDevices();
-					c.Close();
+					BluetoothDeviceInfo[] devices = client.DiscoverDevices();
+					client.Close();
 					// create some info containers
 					string[] ids = new string[devices.Length];
 		            string[] names = new string[devices.Length];
@@ -247,7 +247,7 @@ namespace VVVV.Nodes
 				else
 				{
 					// Any value other than 1 closes the client created just above.
-					c.Close();
+					client.Close();
 				}
 			}
 		}
