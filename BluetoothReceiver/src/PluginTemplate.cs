@@ -73,7 +73,7 @@ namespace VVVV.Nodes
             if (listener != null)
                 listener.Close();
             try { thread.Abort(); }
-            catch (Exception e) { };
+            catch (Exception) { }
             return;
     }
 
@@ -185,7 +185,7 @@ namespace VVVV.Nodes
                     if (listener != null)
                         listener.Close();
                     try { thread.Abort(); }
-                    catch (Exception e) { };
+                    catch (Exception) { }
                     msgStrOut.SetString(0, "sleeping");
                 }
             }
